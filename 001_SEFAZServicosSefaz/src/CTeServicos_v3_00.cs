@@ -5,13 +5,6 @@ using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
 using SEFAZ.Servicos.Classes.Utils;
-using SEFAZ.Servicos.Sefaz.CTeRecepcao;
-using SEFAZ.Servicos.Sefaz.CTeRecepcaoOS;
-using SEFAZ.Servicos.Sefaz.CTeRetRecepcao;
-using SEFAZ.Servicos.Sefaz.CTeStatusServico;
-using SEFAZ.Servicos.Sefaz.CTeConsultaProtocolo;
-using SEFAZ.Servicos.Sefaz.CTeInutilizacao;
-using SEFAZ.Servicos.Sefaz.CTeRecepcaoEvento;
 
 namespace SEFAZ.Servicos.Sefaz
 {
@@ -137,13 +130,13 @@ namespace SEFAZ.Servicos.Sefaz
 
                 // This resolves and stores the endpoint addresses for the state, environment and
                 // emission type. It must run before any end* property is read below.
-                WebServiceProxy.EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
+                EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
                 var sefazRequest = new SefazWebRequest();
 
                 // A timestamp to the second names the status files, so two queries in the same
                 // second overwrite each other's files.
                 SalvarArquivoXml(DateTime.Now.ToString("yyyyMMddHHmmss") + "-ped-sta.xml", xml);
-                retorno = sefazRequest.RequestWebService(WebServiceProxy.EnderecadorCTe.endStatusServico, envelopeSoap, NS, _certificado);
+                retorno = sefazRequest.RequestWebService(EnderecadorCTe.endStatusServico, envelopeSoap, NS, _certificado);
 
                 //Tratar dados de retorno e disponibilizar em result...
                 var documento = new XmlDocument();
@@ -193,7 +186,7 @@ namespace SEFAZ.Servicos.Sefaz
 
                 envelopeSoap = GeraSOAPServico(ServicoCTe.CteRecepcao, TipoRecepcaoEvento.Nenhum, versaoServico, xml);
 
-                WebServiceProxy.EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
+                EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
                 var sefazRequest = new SefazWebRequest();
 
                 // The batch id names the saved files. The request is parsed with the class that
@@ -206,7 +199,7 @@ namespace SEFAZ.Servicos.Sefaz
 
                 // The request is saved before sending, so it stays on disk even if the call fails.
                 SalvarArquivoXml(nomeArquivo + "-env-lot.xml", xml);
-                retorno = sefazRequest.RequestWebService(WebServiceProxy.EnderecadorCTe.endRecepcao, envelopeSoap, NS, _certificado);
+                retorno = sefazRequest.RequestWebService(EnderecadorCTe.endRecepcao, envelopeSoap, NS, _certificado);
                 //Tratar dados de retorno e disponibilizar em result...
                 var documento = new XmlDocument();
                 documento.LoadXml(retorno);
@@ -251,7 +244,7 @@ namespace SEFAZ.Servicos.Sefaz
 
                 envelopeSoap = GeraSOAPServico(ServicoCTe.CteRecepcao, TipoRecepcaoEvento.Nenhum, versaoServico, xml);
 
-                WebServiceProxy.EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
+                EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
                 var sefazRequest = new SefazWebRequest();
 
                 // nomeArquivo is still empty at this point, so the files are named only by their
@@ -259,7 +252,7 @@ namespace SEFAZ.Servicos.Sefaz
                 SalvarArquivoXml(nomeArquivo + "-env-lot.xml", xml);
                 // The request goes to the dedicated OS reception address, not endRecepcao, even
                 // though the envelope was built for CteRecepcao.
-                retorno = sefazRequest.RequestWebService(WebServiceProxy.EnderecadorCTe.endRecepcaoCTeOS, envelopeSoap, NS, _certificado);
+                retorno = sefazRequest.RequestWebService(EnderecadorCTe.endRecepcaoCTeOS, envelopeSoap, NS, _certificado);
 
                 //Tratar dados de retorno e disponibilizar em result...
                 var documento = new XmlDocument();
@@ -301,7 +294,7 @@ namespace SEFAZ.Servicos.Sefaz
 
                 envelopeSoap = GeraSOAPServico(ServicoCTe.CteRetRecepcao, TipoRecepcaoEvento.Nenhum, versaoServico, xml);
 
-                WebServiceProxy.EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
+                EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
                 var sefazRequest = new SefazWebRequest();
 
                 // The receipt number from the request names both the request and result files, so
@@ -309,7 +302,7 @@ namespace SEFAZ.Servicos.Sefaz
                 var ConsReciCTe = FuncoesXml.XmlToObjeto<ConsReciCTe_v3_00.TConsReciCTe>(xml);
 
                 SalvarArquivoXml(ConsReciCTe.nRec + "-ped-rec.xml", xml);
-                retorno = sefazRequest.RequestWebService(WebServiceProxy.EnderecadorCTe.endRetRecepcao, envelopeSoap, NS, _certificado);
+                retorno = sefazRequest.RequestWebService(EnderecadorCTe.endRetRecepcao, envelopeSoap, NS, _certificado);
 
                 //Tratar dados de retorno e disponibilizar em result...
                 var documento = new XmlDocument();
@@ -352,14 +345,14 @@ namespace SEFAZ.Servicos.Sefaz
 
                 envelopeSoap = GeraSOAPServico(ServicoCTe.CteConsultaProtocolo, TipoRecepcaoEvento.Nenhum, versaoServico, xml);
 
-                WebServiceProxy.EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
+                EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
                 var sefazRequest = new SefazWebRequest();
 
                 // The access key from the request names the saved request and situation files.
                 var consSitCTe = FuncoesXml.XmlToObjeto<ConsSitCTe_v3_00.TConsSitCTe>(xml);
 
                 SalvarArquivoXml(consSitCTe.chCTe + "-ped-sit.xml", xml);
-                retorno = sefazRequest.RequestWebService(WebServiceProxy.EnderecadorCTe.endConsulta, envelopeSoap, NS, _certificado);
+                retorno = sefazRequest.RequestWebService(EnderecadorCTe.endConsulta, envelopeSoap, NS, _certificado);
 
                 //Tratar dados de retorno e disponibilizar em result...
                 var documento = new XmlDocument();
@@ -423,10 +416,10 @@ namespace SEFAZ.Servicos.Sefaz
 
                 SalvarArquivoXml(inutCTe.infInut.Id + "-ped-inu.xml", xml);
 
-                WebServiceProxy.EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
+                EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
                 var sefazRequest = new SefazWebRequest();
 
-                retorno = sefazRequest.RequestWebService(WebServiceProxy.EnderecadorCTe.endInutilizacao, envelopeSoap, NS, _certificado);
+                retorno = sefazRequest.RequestWebService(EnderecadorCTe.endInutilizacao, envelopeSoap, NS, _certificado);
 
                 //Tratar dados de retorno e disponibilizar em result...
                 var documento = new XmlDocument();
@@ -474,10 +467,10 @@ namespace SEFAZ.Servicos.Sefaz
 
                 SalvarArquivoXml(evento.infEvento.chCTe + "-ped-eve.xml", xml);
 
-                WebServiceProxy.EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
+                EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
                 var sefazRequest = new SefazWebRequest();
 
-                retorno = sefazRequest.RequestWebService(WebServiceProxy.EnderecadorCTe.endRecepcaoEvento, envelopeSoap, NS, _certificado);
+                retorno = sefazRequest.RequestWebService(EnderecadorCTe.endRecepcaoEvento, envelopeSoap, NS, _certificado);
 
                 //Tratar dados de retorno e disponibilizar em result...
                 var documento = new XmlDocument();
@@ -521,12 +514,12 @@ namespace SEFAZ.Servicos.Sefaz
 
                 SalvarArquivoXml(evento.infEvento.chCTe + "-ped-eve.xml", xml);
 
-                WebServiceProxy.EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
+                EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
                 var sefazRequest = new SefazWebRequest();
 
                 // Cancellation is posted to the dedicated cancellation address, not to the general
                 // event address used by the other event methods.
-                retorno = sefazRequest.RequestWebService(WebServiceProxy.EnderecadorCTe.endCancelamento, envelopeSoap, NS, _certificado);
+                retorno = sefazRequest.RequestWebService(EnderecadorCTe.endCancelamento, envelopeSoap, NS, _certificado);
 
                 //Tratar dados de retorno e disponibilizar em result...
                 var documento = new XmlDocument();
@@ -571,11 +564,11 @@ namespace SEFAZ.Servicos.Sefaz
 
                 SalvarArquivoXml(evento.infEvento.chCTe + "-ped-eve.xml", xml);
 
-                WebServiceProxy.EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
+                EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
                 var sefazRequest = new SefazWebRequest();
 
                 // Correction letters use the general event address, the same as CTeRecepcaoEvento.
-                retorno = sefazRequest.RequestWebService(WebServiceProxy.EnderecadorCTe.endRecepcaoEvento, envelopeSoap, NS, _certificado);
+                retorno = sefazRequest.RequestWebService(EnderecadorCTe.endRecepcaoEvento, envelopeSoap, NS, _certificado);
 
                 //Tratar dados de retorno e disponibilizar em result...
                 var documento = new XmlDocument();

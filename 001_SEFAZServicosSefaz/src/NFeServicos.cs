@@ -5,7 +5,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Xml;
 using SEFAZ.Servicos.Classes.Utils;
 using consReciNFe_v3_10;
-using ConsCad_v2_00;
 using ConsNFeDest_v1_01;
 using ConsSitNFe_v3_10;
 using DistDFeInt_v1_01;
