@@ -1,0 +1,15 @@
+using System.Xml.Serialization;
+
+namespace RetCTeOS_v3_00
+{
+    /// <summary>
+    /// Retorno da recepção do CT-e OS (retCTeOS).
+    /// </summary>
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/cte")]
+    [XmlRoot("retCTeOS", Namespace = "http://www.portalfiscal.inf.br/cte", IsNullable = false)]
+    public class TRetCTeOS
+    {
+        public string cStat { get; set; }
+        public string xMotivo { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Xml.Serialization;
+
+namespace RetConsMDFeNaoEnc_v3_00
+{
+    /// <summary>
+    /// Retorno da consulta dos MDF-e não encerrados (retConsMDFeNaoEnc).
+    /// </summary>
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/mdfe")]
+    [XmlRoot("retConsMDFeNaoEnc", Namespace = "http://www.portalfiscal.inf.br/mdfe", IsNullable = false)]
+    public class TRetConsMDFeNaoEnc
+    {
+        public string cStat { get; set; }
+        public string xMotivo { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Xml.Serialization;
+
+namespace RetConsReciCTe_v2_00
+{
+    /// <summary>
+    /// Retorno do processamento do lote de CT-e (retConsReciCTe).
+    /// </summary>
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/cte")]
+    [XmlRoot("retConsReciCTe", Namespace = "http://www.portalfiscal.inf.br/cte", IsNullable = false)]
+    public class TRetConsReciCTe
+    {
+        public string cStat { get; set; }
+        public string xMotivo { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Xml.Serialization;
+
+namespace RetConsReciMDFe_v1_00
+{
+    /// <summary>
+    /// Retorno do processamento do lote de MDF-e (retConsReciMDFe).
+    /// </summary>
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/mdfe")]
+    [XmlRoot("retConsReciMDFe", Namespace = "http://www.portalfiscal.inf.br/mdfe", IsNullable = false)]
+    public class TRetConsReciMDFe
+    {
+        public string cStat { get; set; }
+        public string xMotivo { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Xml.Serialization;
+
+namespace RetConsSitMDFe_v3_00
+{
+    /// <summary>
+    /// Retorno da consulta da situação do MDF-e (retConsSitMDFe).
+    /// </summary>
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/mdfe")]
+    [XmlRoot("retConsSitMDFe", Namespace = "http://www.portalfiscal.inf.br/mdfe", IsNullable = false)]
+    public class TRetConsSitMDFe
+    {
+        public string cStat { get; set; }
+        public string xMotivo { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Xml.Serialization;
+
+namespace RetEnviMDFe_v3_00
+{
+    /// <summary>
+    /// Retorno da recepção do lote de MDF-e (retEnviMDFe).
+    /// </summary>
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/mdfe")]
+    [XmlRoot("retEnviMDFe", Namespace = "http://www.portalfiscal.inf.br/mdfe", IsNullable = false)]
+    public class TRetEnviMDFe
+    {
+        public string cStat { get; set; }
+        public string xMotivo { get; set; }
+    }
+}

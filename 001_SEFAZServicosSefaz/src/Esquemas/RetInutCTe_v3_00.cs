@@ -1,0 +1,21 @@
+using System.Xml.Serialization;
+
+namespace RetInutCTe_v3_00
+{
+    /// <summary>
+    /// Retorno da inutilização do CT-e (retInutCTe).
+    /// </summary>
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/cte")]
+    [XmlRoot("retInutCTe", Namespace = "http://www.portalfiscal.inf.br/cte", IsNullable = false)]
+    public class retInutCTe
+    {
+        public retInutCTeInfInut infInut { get; set; }
+    }
+
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/cte")]
+    public class retInutCTeInfInut
+    {
+        public string cStat { get; set; }
+        public string xMotivo { get; set; }
+    }
+}
