@@ -20,7 +20,10 @@ namespace SEFAZ.Servicos.Classes.Utils
         {
             var serializador = new XmlSerializer(obj.GetType());
             var namespaces = new XmlSerializerNamespaces();
-            namespaces.Add("", "");
+            // O namespace da raiz vai como padrão (xmlns="..."): com ("", "") o serializador põe o prefixo q1:.
+            var raiz = (XmlRootAttribute)Attribute.GetCustomAttribute(obj.GetType(), typeof(XmlRootAttribute));
+            var tipo = (XmlTypeAttribute)Attribute.GetCustomAttribute(obj.GetType(), typeof(XmlTypeAttribute));
+            namespaces.Add("", raiz?.Namespace ?? tipo?.Namespace ?? "");
             var configuracao = new XmlWriterSettings { OmitXmlDeclaration = true, Encoding = new UTF8Encoding(false) };
             using (var texto = new StringWriter())
             {
