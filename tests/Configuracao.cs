@@ -11,8 +11,21 @@ namespace Tests
     /// </summary>
     public static class Configuracao
     {
-        public static string PastaBinarios => System.AppDomain.CurrentDomain.BaseDirectory;
+        public static string PastaBinarios => Path.GetDirectoryName(typeof(Configuracao).Assembly.Location);
         public static string ArquivoCertificado => Path.Combine(PastaBinarios, "certificado.pfx");
         public const string SenhaCertificado = "1234";
+
+        /// <summary>
+        /// Os Enderecador* leem BaseDirectory + nome do arquivo; o xunit.console cria o AppDomain dos testes com
+        /// BaseDirectory sem a barra final, então os arquivos são postos também onde essa concatenação aponta.
+        /// </summary>
+        public static string ArquivoLido(string nome) => System.AppDomain.CurrentDomain.BaseDirectory + nome;
+
+        public static void Preparar()
+        {
+            foreach (var arquivo in Directory.GetFiles(PastaBinarios, "webservice*.xml"))
+                if (ArquivoLido(Path.GetFileName(arquivo)) != arquivo)
+                    File.Copy(arquivo, ArquivoLido(Path.GetFileName(arquivo)), true);
+        }
     }
 }

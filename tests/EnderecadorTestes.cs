@@ -8,6 +8,11 @@ namespace Tests
 {
     public class EnderecadorTestes
     {
+        public EnderecadorTestes()
+        {
+            Configuracao.Preparar();
+        }
+
         [Fact]
         public void NFe_EscolheEstadoAmbienteEVersao()
         {
@@ -64,7 +69,7 @@ namespace Tests
         [Fact]
         public void ArquivoAusente_Falha()
         {
-            string arquivo = Path.Combine(Configuracao.PastaBinarios, "webserviceMDF.xml");
+            string arquivo = Configuracao.ArquivoLido("webserviceMDF.xml");
             File.Move(arquivo, arquivo + ".bak");
             try
             {
