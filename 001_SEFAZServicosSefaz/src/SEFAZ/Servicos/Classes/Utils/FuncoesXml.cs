@@ -14,13 +14,14 @@ namespace SEFAZ.Servicos.Classes.Utils
     public static class FuncoesXml
     {
         /// <summary>
-        /// Serializa pelo tipo real do objeto, sem declaração XML e sem os prefixos xsi/xsd.
+        /// Serializa pelo tipo real do objeto, sem declaração XML e sem os prefixos xsi/xsd. O namespace da raiz
+        /// é o padrão (com "" o Mono põe o prefixo q1 em todos os elementos).
         /// </summary>
         public static string ObjetoToXML<T>(T obj)
         {
             var serializador = new XmlSerializer(obj.GetType());
             var namespaces = new XmlSerializerNamespaces();
-            namespaces.Add("", "");
+            namespaces.Add("", new XmlReflectionImporter().ImportTypeMapping(obj.GetType()).Namespace ?? "");
             var configuracao = new XmlWriterSettings { OmitXmlDeclaration = true, Encoding = new UTF8Encoding(false) };
             using (var texto = new StringWriter())
             {
