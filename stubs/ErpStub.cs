@@ -129,7 +129,7 @@ namespace Stubs
                 default:
                     throw new FileNotFoundException("Operação desconhecida: " + operacao);
             }
-            File.AppendAllText(Path.Combine(_pasta, "atualizacoes.log"), DateTime.Now.ToString("s") + " " + operacao + " " + dados.ToString(Formatting.None) + Environment.NewLine);
+            File.AppendAllText(Path.Combine(_pasta, "atualizacoes.log"), DateTime.Now.ToString("s") + " " + operacao + " " + dados.ToString(Newtonsoft.Json.Formatting.None) + Environment.NewLine);
             return "true";
         }
 

@@ -1,4 +1,4 @@
-// Starts the stand-ins for the servers that can't be had here (the SEFAZ web services) and waits.
+// Starts the stand-ins for the servers that can't be had here (the SEFAZ web services and the ERP's api/Agente) and waits.
 using System;
 using System.IO;
 using System.Threading;
@@ -8,15 +8,18 @@ namespace Stubs
     public class Program
     {
         /// <summary>
-        /// Argumentos opcionais: o prefixo do stand-in da SEFAZ e a pasta de dados.
+        /// Argumentos opcionais: o prefixo do stand-in da SEFAZ, o do ERP e a pasta de dados (o ERP usa a subpasta erp).
         /// </summary>
         static void Main(string[] args)
         {
             var prefixoSefaz = args.Length > 0 ? args[0] : "http://localhost:8090/";
-            var pastaDados = args.Length > 1 ? args[1] : PastaDados();
+            var prefixoErp = args.Length > 1 ? args[1] : "http://localhost:8091/";
+            var pastaDados = args.Length > 2 ? args[2] : PastaDados();
 
             SefazStub.Iniciar(prefixoSefaz, pastaDados);
             Console.WriteLine("SEFAZ stand-in listening on " + prefixoSefaz + " (data: " + pastaDados + ")");
+            ErpStub.Iniciar(prefixoErp, Path.Combine(pastaDados, "erp"));
+            Console.WriteLine("ERP stand-in listening on " + prefixoErp + "api/Agente/");
 
             Thread.Sleep(Timeout.Infinite);
         }

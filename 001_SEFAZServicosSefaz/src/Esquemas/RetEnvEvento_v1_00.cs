@@ -25,6 +25,7 @@ namespace RetEnvEvento_v1_00
     /// elementos do documento, a assinatura inclusive.
     /// </summary>
     [XmlType(Namespace = "http://www.portalfiscal.inf.br/nfe")]
+    [XmlRoot(Namespace = "http://www.portalfiscal.inf.br/nfe")]
     public class TRetEvento
     {
         public TRetEventoInfEvento infEvento { get; set; }

@@ -14,16 +14,14 @@ namespace SEFAZ.Servicos.Classes.Utils
     public static class FuncoesXml
     {
         /// <summary>
-        /// Serializa pelo tipo real do objeto, sem declaração XML e sem os prefixos xsi/xsd.
+        /// Serializa pelo tipo real do objeto, sem declaração XML e sem os prefixos xsi/xsd. O namespace da raiz
+        /// é o padrão (com "" o Mono põe o prefixo q1 em todos os elementos).
         /// </summary>
         public static string ObjetoToXML<T>(T obj)
         {
             var serializador = new XmlSerializer(obj.GetType());
             var namespaces = new XmlSerializerNamespaces();
-            // O namespace da raiz vai como padrão (xmlns="..."): com ("", "") o serializador põe o prefixo q1:.
-            var raiz = (XmlRootAttribute)Attribute.GetCustomAttribute(obj.GetType(), typeof(XmlRootAttribute));
-            var tipo = (XmlTypeAttribute)Attribute.GetCustomAttribute(obj.GetType(), typeof(XmlTypeAttribute));
-            namespaces.Add("", raiz?.Namespace ?? tipo?.Namespace ?? "");
+            namespaces.Add("", new XmlReflectionImporter().ImportTypeMapping(obj.GetType()).Namespace ?? "");
             var configuracao = new XmlWriterSettings { OmitXmlDeclaration = true, Encoding = new UTF8Encoding(false) };
             using (var texto = new StringWriter())
             {
