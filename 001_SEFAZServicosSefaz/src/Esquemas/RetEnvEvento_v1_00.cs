@@ -20,7 +20,7 @@ namespace RetEnvEvento_v1_00
     }
 
     /// <summary>
-    /// Retorno de um evento. Sem XmlRoot: serializado sozinho a raiz é TRetEvento (quem usa troca
+    /// Retorno de um evento. XmlRoot sem nome: serializado sozinho a raiz é TRetEvento (quem usa troca
     /// por retEvento). É lido e gravado de novo no procEventoNFe, por isso guarda todos os
     /// elementos do documento, a assinatura inclusive.
     /// </summary>
