@@ -2,9 +2,6 @@ using System;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using CorsEnabledService;
-using DFe.Classes.Entidades;
-using NFe.Classes;
-using NFe.Classes.Informacoes;
 
 namespace Cert
 {
@@ -32,12 +29,14 @@ namespace Cert
         /// The request body is deserialized into the Conexao parameter. The bool result is returned
         /// as JSON.
         /// </summary>
+        [OperationContract]
         [WebInvoke(Method = "POST",
            ResponseFormat = WebMessageFormat.Json,
            UriTemplate = "/iniciar_conexaoPOST")]
         [CorsEnabled]
         bool iniciar_conexao( Conexao newConexao);
         
+        [OperationContract]
         [WebInvoke(Method = "GET",
             ResponseFormat = WebMessageFormat.Json,
             UriTemplate = "Processar/{id}")]
@@ -48,30 +47,35 @@ namespace Cert
         /// All parameters arrive as query-string text, so the justification and date must be
         /// URL-encoded by the caller.
         /// </summary>
+        [OperationContract]
         [WebInvoke(Method = "GET",
             ResponseFormat = WebMessageFormat.Json,
             UriTemplate = "Cancelar?id={id}&xJust={xJust}&data={data}")]
         [CorsEnabled]
         Retorno Cancelar(string id, string xJust, string data);
 
+        [OperationContract]
         [WebInvoke(Method = "GET",
             ResponseFormat = WebMessageFormat.Json,
             UriTemplate = "Inutilizar?id={id}&xJust={xJust}&data={data}")]
         [CorsEnabled]
         Retorno Inutilizar(string id, string xJust, string data);
 
+        [OperationContract]
         [WebInvoke(Method = "GET",
             ResponseFormat = WebMessageFormat.Json,
             UriTemplate = "Consultar?id={id}&chave={chave}")]
         [CorsEnabled]
         Retorno Consultar(string id, string chave);
 
+        [OperationContract]
         [WebInvoke(Method = "POST",
            ResponseFormat = WebMessageFormat.Json,
            UriTemplate = "/Correcao")]
         [CorsEnabled]
         Retorno Correcao(Correcao Correcao);
 
+        [OperationContract]
         [WebInvoke(Method = "GET",
             ResponseFormat = WebMessageFormat.Json,
             UriTemplate = "Encerrar?id={id}&xJust={xJust}&data={data}")]
@@ -82,24 +86,28 @@ namespace Cert
         /// The method name is bound to this template as it is spelled, so the spelling must match
         /// for callers to reach it.
         /// </summary>
+        [OperationContract]
         [WebInvoke(Method = "GET",
             ResponseFormat = WebMessageFormat.Json,
             UriTemplate = "IncerirCondutor?id={id}&cpf={cpf}&condutor={condutor}&data={data}")]
         [CorsEnabled]
         Retorno IncerirCondutor(string id, string cpf,string condutor, string data);
 
+        [OperationContract]
         [WebInvoke(Method = "POST",
             ResponseFormat = WebMessageFormat.Json,
             UriTemplate = "/EncerrarExterno")]
         [CorsEnabled]
         Retorno EncerrarExterno(Encerrar Encerrar);
 
+        [OperationContract]
         [WebInvoke(Method = "POST",
             ResponseFormat = WebMessageFormat.Json,
             UriTemplate = "/ConsultEncMDFeA3")]
         [CorsEnabled]
         Retorno ConsultEncMDFeA3(Encerrar Encerrar);
 
+        [OperationContract]
         [WebInvoke(Method = "GET",
             ResponseFormat = WebMessageFormat.Json,
             UriTemplate = "CorrecaoNFe?id={id}&xJust={xJust}&data={data}")]
@@ -110,12 +118,14 @@ namespace Cert
         /// ult90dias is converted from the query string into a bool. A value that does not parse as
         /// a bool fails before the method runs.
         /// </summary>
+        [OperationContract]
         [WebInvoke(Method = "GET",
            ResponseFormat = WebMessageFormat.Json,
            UriTemplate = "DistribuciaoDFe?id={id}&ult90dias={ult90dias}")]
         [CorsEnabled]
         Retorno DistribuciaoDFe(string id, bool ult90dias);
 
+        [OperationContract]
         [WebInvoke(Method = "GET",
           ResponseFormat = WebMessageFormat.Json,
           UriTemplate = "DFeEvento?id={id}&evento={evento}&xJust={xJust}&data={data}")]
@@ -125,18 +135,21 @@ namespace Cert
         /// <summary>
         /// The filter is posted in the body rather than the query string.
         /// </summary>
+        [OperationContract]
         [WebInvoke(Method = "POST",
             ResponseFormat = WebMessageFormat.Json,
             UriTemplate = "/DFeEventoPeriodo")]
         [CorsEnabled]
         Retorno DFeEventoPeriodo(FiltroMDe FiltroMDe);
 
+        [OperationContract]
         [WebInvoke(Method = "GET",
           ResponseFormat = WebMessageFormat.Json,
           UriTemplate = "DFeDownloadNF?id={id}")]
         [CorsEnabled]
         Retorno DFeDownloadNF(string id);
 
+        [OperationContract]
         [WebInvoke(Method = "POST",
             ResponseFormat = WebMessageFormat.Json,
             UriTemplate = "/DFeDownloadNFPeriodo")]

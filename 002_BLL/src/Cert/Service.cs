@@ -17,6 +17,7 @@ using Ralmevan.Model;
 
 namespace Cert
 {
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     public class Service : IService
     {
         #region Propriedades e Metodos Internos
