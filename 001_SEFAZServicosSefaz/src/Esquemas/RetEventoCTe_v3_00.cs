@@ -17,5 +17,7 @@ namespace RetEventoCTe_v3_00
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+        public string nSeqEvento { get; set; }
+        public string nProt { get; set; }
     }
 }
