@@ -496,9 +496,7 @@ namespace SEFAZ.Servicos.Sefaz
             var retorno = string.Empty;
             try
             {
-                // The version string is resolved with the NF-e service enum while the rest of the
-                // method uses the CT-e configuration value.
-                var versaoServico = Auxiliar.VersaoServicoParaString(ServicoNFe.RecepcaoEvento, _cFgServico.VersaoRecepcaoEvento);
+                var versaoServico = Auxiliar.VersaoServicoParaString(ServicoCTe.RecepcaoEvento, _cFgServico.VersaoRecepcaoEvento);
 
                 var envelopeSoap = "";
                 //Na versão 2.00 (CTe) foi alterada a definição do namespace
