@@ -214,9 +214,8 @@ namespace BLL.SEFAZ.CTe
         }
 
         /// <summary>
-        /// Queries the CT-e by key and returns the reply text. 100 rebuilds the cteProc from
-        /// xmlenvio (signed again) and the reply's protCTe; 101 records the cancellation found
-        /// among the reply's events.
+        /// Queries the CT-e by key. 100 rebuilds the cteProc from xmlenvio (signed again) and the
+        /// reply's protCTe; 101 records the cancellation found among the reply's events.
         /// </summary>
         private static Retorno ConsultarChaveCTe(string chave, string xJust, string data, string xmlenvio)
         {
@@ -224,24 +223,7 @@ namespace BLL.SEFAZ.CTe
             var retorno = new Retorno() { cStat = xml.DocumentElement["cStat"].InnerText, xMotivo = xml.DocumentElement["xMotivo"].InnerText };
             if (retorno.cStat == "100" && xmlenvio != null)
             {
-                var protCTe = (XmlElement)xml.GetElementsByTagName("protCTe")[0];
-                var documento = new Documento();
-                documento.versao = protCTe.GetAttribute("versao");
-                documento.tp_amb = Campo(protCTe, "tpAmb");
-                documento.chave = chave;
-                documento.dh_recbto = Campo(protCTe, "dhRecbto");
-                documento.protocolo = Campo(protCTe, "nProt");
-                documento.dig_val = Convert.FromBase64String(Campo(protCTe, "digVal") ?? "");
-                documento.c_stat = Campo(protCTe, "cStat");
-                documento.x_motivo = Campo(protCTe, "xMotivo");
-                documento.numero_recibo = "";
-                documento.cd_situacao = 2;
-                documento.xml = GeraProcCTe_v3_00.GeraArquivoProcCTe(Assinar(xmlenvio, "infCte"), documento.versao, protCTe.OuterXml);
-
-                if (!AtualizaDadosSEFAZProcessar(documento))
-                {
-                    retorno.xMotivo = "Falha na Atualização dos dados SEFAZ Documento !";
-                }
+                return RegistraProtocolo(Assinar(xmlenvio, "infCte"), (XmlElement)xml.GetElementsByTagName("protCTe")[0], "");
             }
             else if (retorno.cStat == "101")
             {

@@ -140,37 +140,43 @@ namespace BLL.SEFAZ.MDFe
                 return retorno;
             }
 
-            var protMDFe = retornoRecibo.protMDFe;
-            retorno.cStat = Campo(protMDFe, "cStat");
-            retorno.xMotivo = Campo(protMDFe, "xMotivo");
-            if (retorno.cStat == "100")
-            {
-                var documento = new Documento();
-                documento.tp_amb = Campo(protMDFe, "tpAmb");
-                documento.dig_val = Convert.FromBase64String(Campo(protMDFe, "digVal") ?? "");
-                documento.c_stat = retorno.cStat;
-                documento.x_motivo = retorno.xMotivo;
-                documento.versao = protMDFe.GetAttribute("versao");
-                documento.numero_recibo = retornoLote.infRec.nRec;
-                documento.dh_recbto = Campo(protMDFe, "dhRecbto");
-                // Situation codes as in the NF-e flows: 2 authorized, 5 rejected.
-                documento.cd_situacao = 2;
-                documento.protocolo = Campo(protMDFe, "nProt");
-                documento.chave = Campo(protMDFe, "chMDFe");
-                documento.xml = GeraProc(xmlAssinado, protMDFe);
+            return RegistraProtocolo(xmlAssinado, retornoRecibo.protMDFe, retornoLote.infRec.nRec);
+        }
 
-                if (!AtualizaDadosSEFAZProcessar(documento))
-                {
-                    retorno.xMotivo = "Falha na Atualização dos dados SEFAZ Documento !";
-                }
-            }
-            else
+        /// <summary>
+        /// 100 sends the authorized document (mdfeProc) to the ERP with situation code 2, as the
+        /// NF-e flows do; any other status marks it as rejected (5). The protocol's status comes
+        /// back.
+        /// </summary>
+        private static Retorno RegistraProtocolo(string xmlAssinado, XmlElement protMDFe, string recibo)
+        {
+            var retorno = new Retorno() { cStat = Campo(protMDFe, "cStat"), xMotivo = Campo(protMDFe, "xMotivo") };
+            if (retorno.cStat != "100")
             {
                 AtualizaSituacaoDocumento(new Documento()
                 {
                     cd_situacao = 5,
                     chave = Campo(protMDFe, "chMDFe")
                 });
+                return retorno;
+            }
+
+            var documento = new Documento();
+            documento.tp_amb = Campo(protMDFe, "tpAmb");
+            documento.dig_val = Convert.FromBase64String(Campo(protMDFe, "digVal") ?? "");
+            documento.c_stat = retorno.cStat;
+            documento.x_motivo = retorno.xMotivo;
+            documento.versao = protMDFe.GetAttribute("versao");
+            documento.numero_recibo = recibo;
+            documento.dh_recbto = Campo(protMDFe, "dhRecbto");
+            documento.cd_situacao = 2;
+            documento.protocolo = Campo(protMDFe, "nProt");
+            documento.chave = Campo(protMDFe, "chMDFe");
+            documento.xml = GeraProc(xmlAssinado, protMDFe);
+
+            if (!AtualizaDadosSEFAZProcessar(documento))
+            {
+                retorno.xMotivo = "Falha na Atualização dos dados SEFAZ Documento !";
             }
             return retorno;
         }
@@ -209,24 +215,7 @@ namespace BLL.SEFAZ.MDFe
             xml.LoadXml(xmlRetorno);
             if (retorno.cStat == "100" && xmlenvio != null)
             {
-                var protMDFe = (XmlElement)xml.GetElementsByTagName("protMDFe")[0];
-                var documento = new Documento();
-                documento.versao = protMDFe.GetAttribute("versao");
-                documento.tp_amb = Campo(protMDFe, "tpAmb");
-                documento.chave = chave;
-                documento.dh_recbto = Campo(protMDFe, "dhRecbto");
-                documento.protocolo = Campo(protMDFe, "nProt");
-                documento.dig_val = Convert.FromBase64String(Campo(protMDFe, "digVal") ?? "");
-                documento.c_stat = Campo(protMDFe, "cStat");
-                documento.x_motivo = Campo(protMDFe, "xMotivo");
-                documento.numero_recibo = "";
-                documento.cd_situacao = 2;
-                documento.xml = GeraProc(Assinar(xmlenvio, "infMDFe"), protMDFe);
-
-                if (!AtualizaDadosSEFAZProcessar(documento))
-                {
-                    retorno.xMotivo = "Falha na Atualização dos dados SEFAZ Documento !";
-                }
+                return RegistraProtocolo(Assinar(xmlenvio, "infMDFe"), (XmlElement)xml.GetElementsByTagName("protMDFe")[0], "");
             }
             else if (retorno.cStat == "101")
             {
