@@ -21,6 +21,20 @@ namespace Tests
         /// </summary>
         public static string ArquivoLido(string nome) => System.AppDomain.CurrentDomain.BaseDirectory + nome;
 
+        private static readonly System.Lazy<bool> _sefaz = new System.Lazy<bool>(() =>
+        {
+            Preparar();
+            var dados = Path.Combine(Path.GetTempPath(), "sefaz-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dados);
+            Stubs.SefazStub.Iniciar("http://localhost:8090/", dados);
+            return true;
+        });
+
+        /// <summary>
+        /// O substituto da SEFAZ, uma vez por execução dos testes (o estado dele vale para todos)
+        /// </summary>
+        public static void IniciarSefaz() => _ = _sefaz.Value;
+
         public static void Preparar()
         {
             foreach (var arquivo in Directory.GetFiles(PastaBinarios, "webservice*.xml"))
