@@ -176,7 +176,7 @@ namespace Stubs
 
         /// <summary>
         /// Registra um evento: 135 (110111 cancela, 110112 encerra o MDF-e), 136 para manifestação
-        /// do destinatário sobre NF-e desconhecida, ou a rejeição.
+        /// do destinatário e EPEC (110140) sobre NF-e ainda desconhecida, ou a rejeição.
         /// </summary>
         private static string Evento(Pedido p, XmlElement original)
         {
@@ -191,7 +191,7 @@ namespace Stubs
 
             var cStat = Assinatura(evento)
                 ?? (_eventos.Contains(chave + tpEvento + nSeqEvento) ? f.DupEvento : null)
-                ?? (doc == null ? (manifestacao ? "136" : "217") : null)
+                ?? (doc == null ? (manifestacao || tpEvento == "110140" ? "136" : "217") : null)
                 ?? (manifestacao && doc.Dest != autor ? "575" : null)
                 ?? (doc.Cancelado && !manifestacao ? "218" : null)
                 ?? "135";

@@ -11,5 +11,18 @@ namespace RetConsMDFeNaoEnc_v3_00
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+
+        [XmlElement("infMDFe")]
+        public TRetConsMDFeNaoEncInfMDFe[] infMDFe { get; set; }
+    }
+
+    /// <summary>
+    /// Um MDF-e ainda aberto: a chave e o protocolo, para encerrá-lo.
+    /// </summary>
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/mdfe")]
+    public class TRetConsMDFeNaoEncInfMDFe
+    {
+        public string chMDFe { get; set; }
+        public string nProt { get; set; }
     }
 }

@@ -11,5 +11,24 @@ namespace RetConsNFeDest_v1_01
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+        public string ultNSU { get; set; }
+
+        [XmlElement("ret")]
+        public TRetConsNFeDestRet[] ret { get; set; }
+    }
+
+    /// <summary>
+    /// Um documento achado; do resumo (resNFe) basta a chave para ir adiante.
+    /// </summary>
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/nfe")]
+    public class TRetConsNFeDestRet
+    {
+        public TRetConsNFeDestRetResNFe resNFe { get; set; }
+    }
+
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/nfe")]
+    public class TRetConsNFeDestRetResNFe
+    {
+        public string chNFe { get; set; }
     }
 }

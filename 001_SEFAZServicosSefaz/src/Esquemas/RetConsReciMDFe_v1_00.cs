@@ -11,5 +11,10 @@ namespace RetConsReciMDFe_v1_00
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+
+        /// <summary>
+        /// O protocolo do MDF-e; o protMDFe é o mesmo da versão 3.00.
+        /// </summary>
+        public ProcMDFe_v3_00.TProtMDFe protMDFe { get; set; }
     }
 }

@@ -11,5 +11,11 @@ namespace RetConsReciNFe_v3_10
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+
+        /// <summary>
+        /// Os protocolos do lote; o protNFe é o mesmo da versão 4.00.
+        /// </summary>
+        [XmlElement("protNFe")]
+        public ProcNFe_v4_00.TProtNFe[] protNFe { get; set; }
     }
 }

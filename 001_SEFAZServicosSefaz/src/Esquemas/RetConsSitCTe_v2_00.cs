@@ -12,6 +12,7 @@ namespace RetConsSitCTe_v2_00
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+        public RetConsReciCTe_v2_00.TProtCTe protCTe { get; set; }
     }
 
     /// <summary>
@@ -65,5 +66,6 @@ namespace RetConsSitCTe_v2_00
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+        public string nProt { get; set; }
     }
 }

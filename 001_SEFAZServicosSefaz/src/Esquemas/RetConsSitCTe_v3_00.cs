@@ -1,3 +1,4 @@
+using System.Xml;
 using System.Xml.Serialization;
 
 namespace RetConsSitCTe_v3_00
@@ -11,5 +12,11 @@ namespace RetConsSitCTe_v3_00
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+
+        /// <summary>
+        /// O protCTe como veio, como no retorno do recibo.
+        /// </summary>
+        [XmlAnyElement("protCTe", Namespace = "http://www.portalfiscal.inf.br/cte")]
+        public XmlElement protCTe { get; set; }
     }
 }

@@ -12,6 +12,7 @@ namespace RetConsSitMDFe_v1_00
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+        public ProcMDFe_v3_00.TProtMDFe protMDFe { get; set; }
     }
 
     /// <summary>
@@ -65,5 +66,6 @@ namespace RetConsSitMDFe_v1_00
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+        public string nProt { get; set; }
     }
 }

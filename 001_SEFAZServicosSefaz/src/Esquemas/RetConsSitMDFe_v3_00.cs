@@ -1,3 +1,4 @@
+using System.Xml;
 using System.Xml.Serialization;
 
 namespace RetConsSitMDFe_v3_00
@@ -11,5 +12,11 @@ namespace RetConsSitMDFe_v3_00
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+
+        /// <summary>
+        /// O protMDFe como veio, como no retorno do recibo.
+        /// </summary>
+        [XmlAnyElement("protMDFe", Namespace = "http://www.portalfiscal.inf.br/mdfe")]
+        public XmlElement protMDFe { get; set; }
     }
 }

@@ -11,5 +11,6 @@ namespace RetConsSitNFe_v3_10
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+        public ProcNFe_v4_00.TProtNFe protNFe { get; set; }
     }
 }

@@ -11,5 +11,11 @@ namespace RetCosMDFeNaoEnc_v1_00
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+
+        /// <summary>
+        /// Os MDF-e ainda abertos, como na versão 3.00.
+        /// </summary>
+        [XmlElement("infMDFe")]
+        public RetConsMDFeNaoEnc_v3_00.TRetConsMDFeNaoEncInfMDFe[] infMDFe { get; set; }
     }
 }

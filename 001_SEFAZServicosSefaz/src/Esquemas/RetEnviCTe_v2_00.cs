@@ -11,5 +11,12 @@ namespace RetEnviCTe_v2_00
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+        public TRetEnviCTeInfRec infRec { get; set; }
+    }
+
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/cte")]
+    public class TRetEnviCTeInfRec
+    {
+        public string nRec { get; set; }
     }
 }

@@ -11,5 +11,12 @@ namespace RetEnviMDFe_v1_00
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+        public TRetEnviMDFeInfRec infRec { get; set; }
+    }
+
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/mdfe")]
+    public class TRetEnviMDFeInfRec
+    {
+        public string nRec { get; set; }
     }
 }

@@ -11,5 +11,12 @@ namespace RetEnviNFe_v3_10
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+        public TRetEnviNFeInfRec infRec { get; set; }
+    }
+
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/nfe")]
+    public class TRetEnviNFeInfRec
+    {
+        public string nRec { get; set; }
     }
 }

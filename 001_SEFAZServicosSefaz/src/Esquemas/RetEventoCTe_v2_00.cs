@@ -17,5 +17,6 @@ namespace RetEventoCTe_v2_00
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+        public string nProt { get; set; }
     }
 }

@@ -17,5 +17,6 @@ namespace RetEventoMDFe_v3_00
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+        public string nProt { get; set; }
     }
 }

@@ -17,5 +17,6 @@ namespace RetInutNFe_v3_10
     {
         public string cStat { get; set; }
         public string xMotivo { get; set; }
+        public string nProt { get; set; }
     }
 }
