@@ -280,6 +280,8 @@ namespace Stubs
         private static void GuardarMDe(JObject mde)
         {
             var registros = Lista("mde.json");
+            // IdEntity é outro nome de id: guardado com 0, desfaria o id ao voltar para o agente
+            mde.Remove("IdEntity");
             var existente = registros.FirstOrDefault(m => (int)m["id"] == ((int?)mde["id"] ?? 0))
                             ?? registros.FirstOrDefault(m => (string)m["chave_acesso"] == (string)mde["chave_acesso"]);
             if (existente == null)
@@ -290,8 +292,8 @@ namespace Stubs
             else
             {
                 int idExistente = (int)existente["id"];
-                // um resumo (resNFe) não apaga o que uma distribuição anterior já trouxe
-                foreach (var campo in mde.Properties().Where(p => p.Value.Type != JTokenType.Null))
+                // um resumo (resNFe) ou um evento distribuído não apaga o que já se sabia: valores vazios (null, 0, false, data mínima) não contam
+                foreach (var campo in mde.Properties().Where(p => p.Value.Type != JTokenType.Null && !new[] { "0", "0.0", "false", "\"0001-01-01T00:00:00\"" }.Contains(p.Value.ToString(Newtonsoft.Json.Formatting.None))))
                     existente[campo.Name] = campo.Value;
                 existente["id"] = idExistente;
             }

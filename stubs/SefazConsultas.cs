@@ -79,6 +79,17 @@ namespace Stubs
                 + E("ultNSU", Nsu(ultimo)) + E("maxNSU", Nsu(lista.Count)) + (achados.Count > 0 ? "<loteDistDFeInt>" + documentos + "</loteDistDFeInt>" : ""));
         }
 
+        /// <summary>
+        /// Resumo da NF-e (resNFe 1.01) que o destinatário recebe na distribuição.
+        /// </summary>
+        private static string Resumo(Documento d)
+        {
+            var emit = Filho(d.Inf, "emit");
+            return "<resNFe versao=\"1.01\" xmlns=\"" + NFe.Ns + "\">" + E("chNFe", d.Chave) + E("CNPJ", V(emit, "CNPJ")) + E("CPF", V(emit, "CPF")) + E("xNome", V(emit, "xNome"))
+                + E("IE", V(emit, "IE")) + E("dhEmi", V(d.Inf, "dhEmi")) + E("tpNF", V(d.Inf, "tpNF")) + E("vNF", V(d.Inf, "vNF")) + E("digVal", d.DigVal)
+                + E("dhRecbto", d.DhRecbto) + E("nProt", d.NProt) + E("cSitNFe", "1") + "</resNFe>";
+        }
+
         private static string Zip(string xml)
         {
             using (var saida = new MemoryStream())
@@ -99,7 +110,7 @@ namespace Stubs
         {
             var lista = Distribuidos(V(p.Dados, "CNPJ"));
             var ultNSU = long.Parse(V(p.Dados, "ultNSU") ?? "0");
-            var novos = Enumerable.Range(1, lista.Count).Where(i => i > ultNSU && lista[i - 1].Schema.StartsWith("procNFe")).ToList();
+            var novos = Enumerable.Range(1, lista.Count).Where(i => i > ultNSU && lista[i - 1].Schema.StartsWith("resNFe")).ToList();
             var achados = novos.Take(50).ToList();
             var resumos = string.Concat(achados.Select(i =>
             {

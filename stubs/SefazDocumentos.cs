@@ -84,9 +84,9 @@ namespace Stubs
                     Dest = p.F == NFe ? V(dest, "CNPJ") ?? V(dest, "CPF") : null
                 };
                 _autorizados[chave] = autorizado;
-                // The recipient gets the authorized NF-e through distribution.
+                // The recipient gets the summary (resNFe) through distribution; the whole NF-e after its manifestation.
                 if (autorizado.Dest != null)
-                    Indexar(autorizado.Dest, "procNFe_v" + p.Versao + ".xsd", "<nfeProc versao=\"" + p.Versao + "\" xmlns=\"" + p.F.Ns + "\">" + documento.OuterXml + protocolo + "</nfeProc>", chave);
+                    Indexar(autorizado.Dest, "resNFe_v1.01.xsd", Resumo(autorizado), chave);
             }
             return protocolo;
         }
@@ -188,8 +188,10 @@ namespace Stubs
             _autorizados.TryGetValue(chave ?? "", out doc);
             // 2xxxxx: manifestação do destinatário (ciência, confirmação, desconhecimento, não realizada).
             var manifestacao = f == NFe && tpEvento.StartsWith("2");
+            var versao = evento.GetAttribute("versao");
 
             var cStat = Assinatura(evento)
+                ?? (f == NFe && versao != "1.00" ? "215" : null)
                 ?? (_eventos.Contains(chave + tpEvento + nSeqEvento) ? f.DupEvento : null)
                 ?? (doc == null ? (manifestacao ? "136" : "217") : null)
                 ?? (manifestacao && doc.Dest != autor ? "575" : null)
@@ -202,7 +204,6 @@ namespace Stubs
                 _eventos.Add(chave + tpEvento + nSeqEvento);
             }
 
-            var versao = evento.GetAttribute("versao");
             var retorno = "<" + f.RetEvento + " versao=\"" + versao + "\" xmlns=\"" + f.Ns + "\"><infEvento>" + E("tpAmb", V(inf, "tpAmb")) + E("verAplic", VerAplic)
                 + E("cOrgao", V(inf, "cOrgao")) + E("cStat", cStat) + E("xMotivo", Motivo(f, cStat)) + E(f.Chave, chave) + E("tpEvento", tpEvento)
                 + E("xEvento", V(inf, "descEvento")) + E("nSeqEvento", nSeqEvento) + E("dhRegEvento", Agora()) + E("nProt", nProt)
@@ -214,6 +215,9 @@ namespace Stubs
                 doc.Encerrado |= tpEvento == "110112";
                 var procEvento = "<procEvento" + f.Sufixo + " versao=\"" + versao + "\" xmlns=\"" + f.Ns + "\">" + evento.OuterXml + retorno + "</procEvento" + f.Sufixo + ">";
                 doc.Eventos.Add(procEvento);
+                // After the recipient's ciência or confirmação, distribution also brings it the whole NF-e.
+                if ((tpEvento == "210210" || tpEvento == "210200") && !Distribuidos(autor).Any(d => d.Chave == chave && d.Schema.StartsWith("procNFe")))
+                    Indexar(autor, "procNFe_v" + doc.Inf.GetAttribute("versao") + ".xsd", "<nfeProc versao=\"" + doc.Inf.GetAttribute("versao") + "\" xmlns=\"" + f.Ns + "\">" + doc.Inf.ParentNode.OuterXml + doc.Prot + "</nfeProc>", chave);
                 // The recipient also gets, through distribution, the events others registered on its NF-e.
                 if (doc.Dest != null && doc.Dest != autor)
                     Indexar(doc.Dest, "procEventoNFe_v" + versao + ".xsd", procEvento, chave);
