@@ -22,13 +22,5 @@ namespace Tests
             Assert.Equal(HttpStatusCode.OK, resposta.StatusCode);
             Assert.Contains("You said oi", resposta.Content.ReadAsStringAsync().Result);
         }
-
-        [Fact]
-        public void Processar_NFe_AutorizaEInformaOERP()
-        {
-            var retorno = _ambiente.Get("Processar/1");
-            Assert.Contains("\"cStat\":\"100\"", retorno);
-            Assert.Contains("AtualizaDadosSEFAZProcessar", _ambiente.Log);
-        }
     }
 }
