@@ -66,7 +66,7 @@ namespace SEFAZ.Servicos.Sefaz
             // Recupera a mensagem de retorno
             StreamReader streamReader = new StreamReader(response.GetResponseStream(), encoding);
 
-            return streamReader.ReadToEnd();
+            using (response) return streamReader.ReadToEnd();
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace SEFAZ.Servicos.Sefaz
             // Recupera a mensagem de retorno
             StreamReader streamReader = new StreamReader(response.GetResponseStream(), encoding);
 
-            return streamReader.ReadToEnd();
+            using (response) return streamReader.ReadToEnd();
         }
 
         /// <summary>
