@@ -114,7 +114,7 @@ namespace Tests
         public void Processar_NFe_AutorizaEInformaOERP()
         {
             Assert.Contains("\"cStat\":\"100\"", _ambiente.Get("Processar/1"));
-            var documento = Atualizacoes("AtualizaDadosSEFAZProcessar", Chave(1)).First();
+            var documento = Atualizacoes("AtualizaDadosSEFAZProcessar", Chave(1)).First(d => (string)d["chave"] == Chave(1));
             Assert.Equal(2, (int)documento["cd_situacao"]);
             Assert.Contains("<cStat>100</cStat>", (string)documento["xml"]);
             Assinado(documento["xml"], "nfeProc");
