@@ -69,6 +69,28 @@ namespace Tests
             Assert.Equal("107 Serviço em Operação", retorno.cStat + " " + retorno.xMotivo);
         }
 
+        /// <summary>
+        /// Os pedidos 4.00 de status e de recibo que BLL.SEFAZ.NFe.GeraConsultaChaveNFe_v4_00 monta são aceitos pela SEFAZ.
+        /// </summary>
+        [Fact]
+        public void GeraConsultaChaveNFe_StatusERecibo()
+        {
+            var config = new ConfiguracaoServico
+            {
+                cUF = Estado.SP, tpAmb = TipoAmbiente.taHomologacao, tpEmis = TipoEmissao.teNormal,
+                Certificado = { Arquivo = Configuracao.ArquivoCertificado, Senha = Configuracao.SenhaCertificado },
+                VersaoNfeStatusServico = VersaoServico.ve400, VersaoNFeAutorizacao = VersaoServico.ve400,
+                VersaoNFeRetAutorizacao = VersaoServico.ve400, VersaoNfeConsultaProtocolo = VersaoServico.ve400
+            };
+            var servicos = new NFeServicos(config);
+            Assert.Equal("107", servicos.NFeStatusServico(BLL.SEFAZ.NFe.GeraConsultaChaveNFe_v4_00.GeraArquivoXmlConsultaStatus(config)).cStat);
+
+            var chave = Chave("55", Numero());
+            var recibo = servicos.NFeAutorizacao(Lote("NFe", "4.00", chave));
+            var retorno = servicos.NFeRetAutorizacao(BLL.SEFAZ.NFe.GeraConsultaChaveNFe_v4_00.GeraArquivoXmlConsultaRecibo(config, recibo.infRec.nRec));
+            Assert.Equal(new[] { "104", "100", chave }, new[] { retorno.cStat, retorno.protNFe[0].infProt.cStat, retorno.protNFe[0].infProt.chNFe });
+        }
+
         [Fact]
         public void Autorizacao_Recibo_Consulta_Cancelamento()
         {
