@@ -1,82 +1,18 @@
 using SEFAZ.Servicos.Classes.Utils;
 using System;
-using System.IO;
-using System.Net.Http;
-using System.Reflection;
 using System.Xml;
 using Cert;
 using Cert.Model;
-using Newtonsoft.Json;
 using SEFAZ.Servicos.Sefaz;
+using static BLL.SEFAZ.SefazComum;
 
 namespace BLL.SEFAZ.MDFe
 {
     public class SefazMDFe_v3_00
     {
-        private const string ArquivoConfiguracao = @"\configuracao.xml";
-        private static ConfiguracaoApp _configuracoes;
-
-        private static string URI = "http://servidor.example/api/Agente";
-
-        private static void CarregarConfiguracao()
-        {
-            var caminho = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            // As in the NF-e class: without a file an empty configuration is used, and the file's
-            // address replaces the built-in one for every later report.
-            _configuracoes = !File.Exists(caminho + ArquivoConfiguracao)
-                ? new ConfiguracaoApp()
-                : FuncoesXml.ArquivoXmlParaClasse<ConfiguracaoApp>(caminho + ArquivoConfiguracao);
-            URI = _configuracoes.URI;
-        }
-
-        /// <summary>
-        /// Posts one report to the ERP's API and returns the boolean in the reply; a non-success
-        /// HTTP status is read as false.
-        /// </summary>
-        private static bool EnviaERP(string metodo, Documento documento)
-        {
-            using (HttpClient client = new HttpClient())
-            {
-                using (HttpResponseMessage response = client.PostAsJsonAsync(string.Concat(URI, metodo), new
-                {
-                    email = _configuracoes.email,
-                    senha = _configuracoes.senha,
-                    documento = documento
-                }).Result)
-                {
-                    if (response.IsSuccessStatusCode)
-                    {
-                        return JsonConvert.DeserializeObject<bool>(response.Content.ReadAsStringAsync().Result);
-                    }
-                    return false;
-                }
-            }
-        }
-        private static bool AtualizaDadosSEFAZProcessar(Documento documento)
-        {
-            return EnviaERP("/AtualizaDadosSEFAZProcessar", documento);
-        }
-        private static bool AtualizaDadosSEFAZCancelar(Documento documento)
-        {
-            return EnviaERP("/AtualizaDadosSEFAZCancelar", documento);
-        }
-        private static bool AtualizaSituacaoDocumento(Documento documento)
-        {
-            return EnviaERP("/AtualizaSituacaoDocumento", documento);
-        }
-
-        /// <summary>
-        /// Text of the first element with the given name under the node, or null.
-        /// </summary>
-        private static string Campo(XmlElement no, string nome)
-        {
-            var lista = no.GetElementsByTagName(nome);
-            return lista.Count > 0 ? lista[0].InnerText : null;
-        }
-
         private static string Assinar(string xml, string tag)
         {
-            var certificado = global::DFe.Utils.AssinaturaA3.CertificadoDigitalA3.ObterCertificado(_configuracoes.CfgServicoMDFe.Certificado);
+            var certificado = global::DFe.Utils.AssinaturaA3.CertificadoDigitalA3.ObterCertificado(Configuracoes.CfgServicoMDFe.Certificado);
             return FuncoesXml.AssinarXML(xml, tag, certificado);
         }
 
@@ -108,7 +44,7 @@ namespace BLL.SEFAZ.MDFe
         {
             // The whole lot is signed on its infMDFe and sent as it is.
             var xmlAssinado = Assinar(XML.xml, "infMDFe");
-            var mdfeServicos = new MDFeServicos_v3_00(_configuracoes.CfgServicoMDFe, true);
+            var mdfeServicos = new MDFeServicos_v3_00(Configuracoes.CfgServicoMDFe, true);
             var retorno = new Retorno();
 
             var retornoLote = mdfeServicos.MDFeRecepcao(xmlAssinado);
@@ -122,7 +58,7 @@ namespace BLL.SEFAZ.MDFe
 
             // The receipt is queried until the lot leaves 105 (still being processed), at most
             // five times, three seconds apart.
-            var consultaRecibo = GeraConsultaProtocoloMDFe_v3_00.GeraArquivoXmlConsultaProtocoloMDFe(retornoLote.infRec.nRec, _configuracoes.CfgServicoMDFe);
+            var consultaRecibo = GeraConsultaProtocoloMDFe_v3_00.GeraArquivoXmlConsultaProtocoloMDFe(retornoLote.infRec.nRec, Configuracoes.CfgServicoMDFe);
             RetConsReciMDFe_v3_00.TRetConsReciMDFe retornoRecibo;
             var tentativas = 0;
             do
@@ -144,48 +80,19 @@ namespace BLL.SEFAZ.MDFe
         }
 
         /// <summary>
-        /// 100 sends the authorized document (mdfeProc) to the ERP with situation code 2, as the
-        /// NF-e flows do; any other status marks it as rejected (5). The protocol's status comes
-        /// back.
+        /// The protocol recorded as SefazComum.RegistraProtocolo does, with the mdfeProc built from
+        /// the signed lot.
         /// </summary>
         private static Retorno RegistraProtocolo(string xmlAssinado, XmlElement protMDFe, string recibo)
         {
-            var retorno = new Retorno() { cStat = Campo(protMDFe, "cStat"), xMotivo = Campo(protMDFe, "xMotivo") };
-            if (retorno.cStat != "100")
-            {
-                AtualizaSituacaoDocumento(new Documento()
-                {
-                    cd_situacao = 5,
-                    chave = Campo(protMDFe, "chMDFe")
-                });
-                return retorno;
-            }
-
-            var documento = new Documento();
-            documento.tp_amb = Campo(protMDFe, "tpAmb");
-            documento.dig_val = Convert.FromBase64String(Campo(protMDFe, "digVal") ?? "");
-            documento.c_stat = retorno.cStat;
-            documento.x_motivo = retorno.xMotivo;
-            documento.versao = protMDFe.GetAttribute("versao");
-            documento.numero_recibo = recibo;
-            documento.dh_recbto = Campo(protMDFe, "dhRecbto");
-            documento.cd_situacao = 2;
-            documento.protocolo = Campo(protMDFe, "nProt");
-            documento.chave = Campo(protMDFe, "chMDFe");
-            documento.xml = GeraProc(xmlAssinado, protMDFe);
-
-            if (!AtualizaDadosSEFAZProcessar(documento))
-            {
-                retorno.xMotivo = "Falha na Atualização dos dados SEFAZ Documento !";
-            }
-            return retorno;
+            return SefazComum.RegistraProtocolo(protMDFe, "chMDFe", recibo, () => GeraProc(xmlAssinado, protMDFe));
         }
 
         private static Retorno CancelarMDFe(XML XML, string xJust, string data)
         {
             string chave;
             var xmlAssinado = AssinarEvento(XML.xml, out chave);
-            var mdfeServicos = new MDFeServicos_v3_00(_configuracoes.CfgServicoMDFe, true);
+            var mdfeServicos = new MDFeServicos_v3_00(Configuracoes.CfgServicoMDFe, true);
             var retornoEvento = mdfeServicos.MDFeRecepcaoEventoCancelamento(xmlAssinado, TipoRecepcaoEvento.Cancelamento);
 
             // As for the NF-e: once the event is registered (135) the manifest is queried by key
@@ -205,8 +112,8 @@ namespace BLL.SEFAZ.MDFe
         /// </summary>
         private static Retorno ConsultarChaveMDFe(string chave, string xJust, string data, string xmlenvio)
         {
-            var xmlRetorno = GeraConsultaChaveMDFe_v3_00.GeraArquivoXmlConsultaChave(chave, _configuracoes.CfgServicoMDFe);
-            var mdfeServicos = new MDFeServicos_v3_00(_configuracoes.CfgServicoMDFe, true);
+            var xmlRetorno = GeraConsultaChaveMDFe_v3_00.GeraArquivoXmlConsultaChave(chave, Configuracoes.CfgServicoMDFe);
+            var mdfeServicos = new MDFeServicos_v3_00(Configuracoes.CfgServicoMDFe, true);
             // The reply text comes back through the ref argument.
             var retornoConsulta = mdfeServicos.MDFeConsultaProtocolo(ref xmlRetorno);
             var retorno = new Retorno() { cStat = retornoConsulta.cStat, xMotivo = retornoConsulta.xMotivo };
@@ -219,31 +126,7 @@ namespace BLL.SEFAZ.MDFe
             }
             else if (retorno.cStat == "101")
             {
-                // The last cancellation event (110111) of the reply is recorded.
-                XmlElement cancelamento = null;
-                foreach (XmlElement procEvento in xml.GetElementsByTagName("procEventoMDFe"))
-                {
-                    if (Campo(procEvento, "tpEvento") == "110111")
-                    {
-                        cancelamento = procEvento;
-                    }
-                }
-                if (cancelamento != null)
-                {
-                    var retEvento = (XmlElement)cancelamento.GetElementsByTagName("retEventoMDFe")[0];
-                    var documento = new Documento();
-                    documento.cd_situacao = 3;
-                    documento.c_stat = Campo(retEvento, "cStat");
-                    documento.dh_reg_evento = Campo(retEvento, "dhRegEvento");
-                    documento.protocolo = Campo(retEvento, "nProt");
-                    documento.chave = chave;
-                    // Without a justification or date, as in Consultar, the event's own text and
-                    // registration time are used.
-                    documento.justificativa_cancelamento = xJust ?? Campo(cancelamento, "xJust");
-                    documento.data_cancelamento = data ?? Convert.ToDateTime(documento.dh_reg_evento).ToString();
-                    documento.xml = cancelamento.OuterXml;
-                    AtualizaDadosSEFAZCancelar(documento);
-                }
+                RegistraCancelamento(xml, "MDFe", chave, xJust, data);
             }
             else if (retorno.cStat == "132")
             {
@@ -256,7 +139,7 @@ namespace BLL.SEFAZ.MDFe
         {
             string chave;
             var xmlAssinado = AssinarEvento(xml, out chave);
-            var mdfeServicos = new MDFeServicos_v3_00(_configuracoes.CfgServicoMDFe, true);
+            var mdfeServicos = new MDFeServicos_v3_00(Configuracoes.CfgServicoMDFe, true);
             var retornoEvento = mdfeServicos.MDFeRecepcaoEventoEncerramento(xmlAssinado, TipoRecepcaoEvento.Nenhum);
 
             // 135: the closing is registered and the ERP records situation code 6.
@@ -271,7 +154,7 @@ namespace BLL.SEFAZ.MDFe
         {
             string chave;
             var xmlAssinado = AssinarEvento(XML.xml, out chave);
-            var mdfeServicos = new MDFeServicos_v3_00(_configuracoes.CfgServicoMDFe, true);
+            var mdfeServicos = new MDFeServicos_v3_00(Configuracoes.CfgServicoMDFe, true);
             var retornoEvento = mdfeServicos.MDFeRecepcaoEventoIncCondutor(xmlAssinado, TipoRecepcaoEvento.Nenhum);
             return new Retorno() { cStat = retornoEvento.infEvento.cStat, xMotivo = retornoEvento.infEvento.xMotivo };
         }
@@ -281,29 +164,13 @@ namespace BLL.SEFAZ.MDFe
         /// </summary>
         private static Retorno ConsultaNaoEncerrados(string xml)
         {
-            var mdfeServicos = new MDFeServicos_v3_00(_configuracoes.CfgServicoMDFe, true);
+            var mdfeServicos = new MDFeServicos_v3_00(Configuracoes.CfgServicoMDFe, true);
             var retornoConsulta = mdfeServicos.MDFeConsultaNaoEncerrados(xml);
             return new Retorno() { cStat = retornoConsulta.cStat, xMotivo = retornoConsulta.xMotivo };
         }
         #endregion
 
         #region PROPRIEDADES PUBLICAS
-        /// <summary>
-        /// The configuration is read again on every public call; every failure comes back as
-        /// cStat 999 with the exception text.
-        /// </summary>
-        private static Retorno Executar(Func<Retorno> servico)
-        {
-            try
-            {
-                CarregarConfiguracao();
-                return servico();
-            }
-            catch (Exception ex)
-            {
-                return new Retorno() { cStat = "999", xMotivo = ex.Message, Sucess = false };
-            }
-        }
         public static Retorno Processar(XML XML)
         {
             return Executar(() => ProcessarMDFe(XML));
