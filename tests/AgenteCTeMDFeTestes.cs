@@ -1,8 +1,5 @@
-using System;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography.X509Certificates;
-using System.Security.Cryptography.Xml;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Newtonsoft.Json.Linq;
@@ -35,9 +32,7 @@ namespace Tests
         {
             var xml = File.ReadAllText(Path.Combine(Ambiente.PastaRepositorio, "stubs", "dados", "erp", "documentos", exemplo + ".xml"));
             var antiga = Regex.Match(xml, "Id=\"[A-Za-z]+(\\d{44})\"").Groups[1].Value;
-            var chave = antiga.Substring(0, 6) + cnpj + antiga.Substring(20, 5) + id.ToString("D9") + antiga.Substring(34, 9);
-            var soma = Enumerable.Range(0, 43).Sum(i => (chave[42 - i] - '0') * (2 + i % 8));
-            chave += soma % 11 < 2 ? 0 : 11 - soma % 11;
+            var chave = Documentos.ComDigito(antiga.Substring(0, 6) + cnpj + antiga.Substring(20, 5) + id.ToString("D9") + antiga.Substring(34, 9));
             xml = Regex.Replace(xml.Replace(antiga, chave).Replace("<emit><CNPJ>" + Emitente, "<emit><CNPJ>" + cnpj), "<(nCT|nMDF)>1<", "<${1}>" + id + "<");
             File.WriteAllText(Path.Combine(_ambiente.PastaErp, "documentos", id + ".xml"), Regex.Replace(xml, "<cDV>\\d<", "<cDV>" + chave[43] + "<"));
             return chave;
@@ -55,34 +50,9 @@ namespace Tests
             return _ambiente.Post(caminho, corpo.ToString()).Content.ReadAsStringAsync().Result;
         }
 
-        /// <summary>
-        /// Os documentos (ou a carta de correção) das atualizações da operação que o ERP recebeu com o texto dado
-        /// </summary>
-        private JObject[] Atualizacoes(string operacao, string texto)
-        {
-            return _ambiente.Log.Split('\n').Where(l => l.Contains(" " + operacao + " {") && l.Contains(texto))
-                .Select(l => JObject.Parse(l.Substring(l.IndexOf('{'))))
-                .Select(j => (JObject)j["documento"] ?? JObject.Parse((string)j["cce"])).ToArray();
-        }
+        private JObject[] Atualizacoes(string operacao, string texto) => _ambiente.Atualizacoes(operacao, texto);
 
-        /// <summary>
-        /// O XML que o ERP recebeu, com cada assinatura conferida no lugar pelo certificado que ela traz
-        /// </summary>
-        private static XmlElement Assinado(JObject documento)
-        {
-            var xml = new XmlDocument { PreserveWhitespace = true };
-            xml.LoadXml((string)documento["xml"]);
-            var assinaturas = xml.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl).Cast<XmlElement>().ToList();
-            Assert.NotEmpty(assinaturas);
-            foreach (var elemento in assinaturas)
-            {
-                var assinatura = new SignedXml(xml);
-                assinatura.LoadXml(elemento);
-                var certificado = elemento.GetElementsByTagName("X509Certificate", SignedXml.XmlDsigNamespaceUrl)[0].InnerText;
-                Assert.True(assinatura.CheckSignature(new X509Certificate2(Convert.FromBase64String(certificado)), true));
-            }
-            return xml.DocumentElement;
-        }
+        private static XmlElement Assinado(JObject documento) => Ambiente.Assinado((string)documento["xml"]);
 
         /// <summary>
         /// Um evento do emitente da chave (familia cte ou mdfe), como o ERP o manda, sem assinatura

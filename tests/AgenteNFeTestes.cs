@@ -1,8 +1,5 @@
-using System;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography.X509Certificates;
-using System.Security.Cryptography.Xml;
 using System.Xml;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -30,11 +27,7 @@ namespace Tests
         /// </summary>
         private static string Chave(int n)
         {
-            var chave = "3526121122233300018155001" + n.ToString("D9") + "112345678";
-            int soma = 0;
-            for (int i = 0; i < 43; i++)
-                soma += (chave[42 - i] - '0') * (2 + i % 8);
-            return chave + (soma % 11 < 2 ? 0 : 11 - soma % 11);
+            return Documentos.ComDigito("3526121122233300018155001" + n.ToString("D9") + "112345678");
         }
 
         /// <summary>
@@ -57,15 +50,7 @@ namespace Tests
             return chave;
         }
 
-        /// <summary>
-        /// Os documentos das atualizações com esse nome que o ERP recebeu e que contêm o texto, na ordem
-        /// </summary>
-        private JObject[] Atualizacoes(string operacao, string texto)
-        {
-            return _ambiente.Log.Split('\n').Where(l => l.Contains(" " + operacao + " {") && l.Contains(texto))
-                .Select(l => JObject.Parse(l.Substring(l.IndexOf('{')))).Select(j => j["documento"] ?? j["cce"])
-                .Select(d => d.Type == JTokenType.String ? JObject.Parse((string)d) : (JObject)d).ToArray();
-        }
+        private JObject[] Atualizacoes(string operacao, string texto) => _ambiente.Atualizacoes(operacao, texto);
 
         private JToken Arquivo(string nome) => JToken.Parse(File.ReadAllText(Path.Combine(_ambiente.PastaErp, nome)));
 
@@ -95,19 +80,9 @@ namespace Tests
         /// </summary>
         private static void Assinado(JToken xml, string raiz)
         {
-            var documento = new XmlDocument { PreserveWhitespace = true };
-            documento.LoadXml((string)xml);
-            Assert.Equal(raiz, documento.DocumentElement.LocalName);
-            Assert.Equal("http://www.portalfiscal.inf.br/nfe", documento.DocumentElement.NamespaceURI);
-            var assinaturas = documento.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl).Cast<XmlElement>().ToList();
-            Assert.NotEmpty(assinaturas);
-            foreach (var elemento in assinaturas)
-            {
-                var assinatura = new SignedXml(documento);
-                assinatura.LoadXml(elemento);
-                var certificado = elemento.GetElementsByTagName("X509Certificate", SignedXml.XmlDsigNamespaceUrl)[0].InnerText;
-                Assert.True(assinatura.CheckSignature(new X509Certificate2(Convert.FromBase64String(certificado)), true));
-            }
+            var documento = Ambiente.Assinado((string)xml);
+            Assert.Equal(raiz, documento.LocalName);
+            Assert.Equal("http://www.portalfiscal.inf.br/nfe", documento.NamespaceURI);
         }
 
         [Fact]

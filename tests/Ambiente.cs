@@ -1,9 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Threading;
+using System.Xml;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Tests
@@ -60,6 +65,35 @@ namespace Tests
         /// O que o ERP recebeu: uma linha por atualização (operação e corpo JSON)
         /// </summary>
         public string Log => File.Exists(Path.Combine(PastaErp, "atualizacoes.log")) ? File.ReadAllText(Path.Combine(PastaErp, "atualizacoes.log")) : "";
+
+        /// <summary>
+        /// Os documentos (ou a carta de correção) das atualizações com esse nome que o ERP recebeu e que contêm o texto, na ordem
+        /// </summary>
+        public JObject[] Atualizacoes(string operacao, string texto)
+        {
+            return Log.Split('\n').Where(l => l.Contains(" " + operacao + " {") && l.Contains(texto))
+                .Select(l => JObject.Parse(l.Substring(l.IndexOf('{')))).Select(j => j["documento"] ?? j["cce"])
+                .Select(d => d.Type == JTokenType.String ? JObject.Parse((string)d) : (JObject)d).ToArray();
+        }
+
+        /// <summary>
+        /// O XML é bem formado e cada assinatura nele confere, no lugar, com o certificado que traz; devolve a raiz
+        /// </summary>
+        public static XmlElement Assinado(string xml)
+        {
+            var documento = new XmlDocument { PreserveWhitespace = true };
+            documento.LoadXml(xml);
+            var assinaturas = documento.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl).Cast<XmlElement>().ToList();
+            Assert.NotEmpty(assinaturas);
+            foreach (var elemento in assinaturas)
+            {
+                var assinatura = new SignedXml(documento);
+                assinatura.LoadXml(elemento);
+                var certificado = elemento.GetElementsByTagName("X509Certificate", SignedXml.XmlDsigNamespaceUrl)[0].InnerText;
+                Assert.True(assinatura.CheckSignature(new X509Certificate2(Convert.FromBase64String(certificado)), true));
+            }
+            return documento.DocumentElement;
+        }
 
         public void Dispose()
         {

@@ -27,7 +27,14 @@ namespace Tests
         /// </summary>
         public static string Chave(string mod, int numero)
         {
-            var chave = "351801" + Emitente + mod + "001" + numero.ToString("D9") + "1" + numero.ToString("D8");
+            return ComDigito("351801" + Emitente + mod + "001" + numero.ToString("D9") + "1" + numero.ToString("D8"));
+        }
+
+        /// <summary>
+        /// Os 43 primeiros dígitos da chave com o dígito verificador (módulo 11, pesos 2 a 9 da direita).
+        /// </summary>
+        public static string ComDigito(string chave)
+        {
             int soma = 0, peso = 2;
             for (var i = chave.Length - 1; i >= 0; i--, peso = peso == 9 ? 2 : peso + 1)
                 soma += (chave[i] - '0') * peso;
