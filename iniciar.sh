@@ -3,6 +3,8 @@
 # Uso: bash iniciar.sh [endereço do agente, padrão http://localhost:8092/]
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
+# A cultura pt-BR, como no Windows no Brasil (o Mono a tira de LANG): o agente converte valores com vírgula decimal.
+export LANG=pt_BR.UTF-8
 dotnet build stubs/Stubs.csproj -c Release -nologo -v q > /dev/null && dotnet build 002_BLL/Agente.csproj -c Release -nologo -v q > /dev/null || exit 1
 (cd stubs/bin/Release/net48 && exec mono Stubs.exe) &
 stubs=$!

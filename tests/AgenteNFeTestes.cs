@@ -15,6 +15,7 @@ namespace Tests
     {
         private const string Empresa = "44555666000199";
         private const string Data = "&data=2026-12-11T10:00:00";
+        private const string ValorNF = "250.75";
         private readonly Ambiente _ambiente;
 
         public AgenteNFeTestes(Ambiente ambiente)
@@ -38,7 +39,7 @@ namespace Tests
             var chave = Chave(n);
             var xml = File.ReadAllText(Path.Combine(_ambiente.PastaErp, "documentos", "1.xml"))
                 .Replace(Chave(1), chave).Replace("<nNF>1</nNF>", "<nNF>" + n + "</nNF>").Replace("<cDV>8</cDV>", "<cDV>" + chave.Last() + "</cDV>")
-                .Replace("2026-12-10T", "2026-12-" + dia + "T").Replace(Empresa, dest);
+                .Replace("2026-12-10T", "2026-12-" + dia + "T").Replace(Empresa, dest).Replace("<vNF>100.00</vNF>", "<vNF>" + ValorNF + "</vNF>");
             File.WriteAllText(Path.Combine(_ambiente.PastaErp, "documentos", n + ".xml"), xml);
             return chave;
         }
@@ -160,6 +161,7 @@ namespace Tests
             Assert.Equal(Empresa, (string)resumo["cnpj_dest"]);
             Assert.Equal(2, (int)resumo["situacao_nfe"]);
             Assert.Null((string)resumo["xml_nfe"]);
+            Assert.Equal(250.75m, (decimal)resumo["vl_total_nfe"]);
 
             Assert.Contains("\"cStat\":\"135\"", _ambiente.Get("DFeEvento?id=" + Registro(chave)["id"] + "&evento=CIENCIA&xJust=" + Data));
             Assert.Contains("\"cStat\":\"101\"", _ambiente.Get("Cancelar?id=17&xJust=Cancelamento%20por%20erro%20de%20digitacao" + Data));
@@ -167,6 +169,7 @@ namespace Tests
             var registro = Registro(chave);
             Assinado(registro["xml_nfe"], "nfeProc");
             Assert.Equal(3, (int)registro["situacao_nfe"]);
+            Assert.Equal(250.75m, (decimal)registro["vl_total_nfe"]);
             Assert.Equal(1, (int)registro["situacao_manifesto"]);
             Assert.Equal((string)registro["ultimo_nsu"], (string)Arquivo("empresas.json")[0]["ultNSU"]);
         }
