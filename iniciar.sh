@@ -1,7 +1,8 @@
 #!/bin/bash
-# Compila e inicia os substitutos (stubs/) e o agente (sob Xvfb quando não há tela).
+# Instala o que falta (instalar.sh), compila e inicia os substitutos (stubs/) e o agente (sob Xvfb quando não há tela).
 # Uso: bash iniciar.sh [endereço do agente, padrão http://localhost:8092/]
 cd "$(dirname "$0")"
+bash instalar.sh || exit 1
 export MONO_IOMAP=all
 # A cultura pt-BR, como no Windows no Brasil (o Mono a tira de LANG): o agente converte valores com vírgula decimal.
 export LANG=pt_BR.UTF-8

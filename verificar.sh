@@ -2,15 +2,7 @@
 # Instala o que falta (Mono, WCF/WinForms do Mono, Xvfb), compila tudo e roda os testes sob o Mono.
 set -e
 cd "$(dirname "$0")"
-faltam=""
-for pacote in mono-devel libmono-system-servicemodel-web4.0-cil libmono-system-windows-forms4.0-cil xvfb; do
-    dpkg -s "$pacote" > /dev/null 2>&1 || faltam="$faltam $pacote"
-done
-if [ -n "$faltam" ]; then
-    sudo=""; [ "$(id -u)" != 0 ] && sudo=sudo
-    $sudo apt-get update -qq
-    DEBIAN_FRONTEND=noninteractive $sudo apt-get install -y -qq $faltam > /dev/null
-fi
+bash instalar.sh
 dotnet build tests/Tests.csproj -c Release -nologo -v q
 pacotes=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: *//')
 export MONO_IOMAP=all
