@@ -40,11 +40,10 @@ namespace SEFAZ.Servicos.Sefaz
             if (!_cFgServico.SalvarXmlServicos)
                 return;
 
-            var sw = new StreamWriter((string.IsNullOrEmpty(_cFgServico.DiretorioSalvarXml)
+            using (var sw = new StreamWriter((string.IsNullOrEmpty(_cFgServico.DiretorioSalvarXml)
                 ? _path
-                : _cFgServico.DiretorioSalvarXml) + "\\" + nomeArquivo);
-            sw.WriteLine(xmlString);
-            sw.Close();
+                : _cFgServico.DiretorioSalvarXml) + "\\" + nomeArquivo))
+                sw.WriteLine(xmlString);
         }
 
         /// <summary>
@@ -359,9 +358,7 @@ namespace SEFAZ.Servicos.Sefaz
 
             try
             {
-                // The version string here is built from the NFe service enum, while the version
-                // setting read is the CT-e event one.
-                var versao = Auxiliar.VersaoServicoParaString(ServicoNFe.RecepcaoEvento, _cFgServico.VersaoRecepcaoEvento);
+                var versao = Auxiliar.VersaoServicoParaString(ServicoCTe.RecepcaoEvento, _cFgServico.VersaoRecepcaoEvento);
                 string metodo = "";
                 string cabMsg = "";
                 if (_cFgServico.VersaoRecepcaoEvento == VersaoServico.ve200)

@@ -52,11 +52,10 @@ namespace SEFAZ.Servicos.Sefaz
                 Directory.CreateDirectory(dirBase);
             // The name is joined with a backslash, so DiretorioSalvarXml is expected to have no
             // trailing separator. An existing file of the same name is overwritten.
-            var sw = new StreamWriter(
+            using (var sw = new StreamWriter(
                 (String.IsNullOrEmpty(_cFgServico.DiretorioSalvarXml) ? dirBase : _cFgServico.DiretorioSalvarXml) + "\\" +
-                nomeArquivo);
-            sw.WriteLine(xmlString);
-            sw.Close();
+                nomeArquivo))
+                sw.WriteLine(xmlString);
         }
 
         /// <summary>
@@ -81,9 +80,9 @@ namespace SEFAZ.Servicos.Sefaz
                         {
                             // Batch submission always builds its envelope through this branch,
                             // even when the caller is CTeOSRecepcao, so the XML text itself
-                            // decides the operation name. A payload containing "CTeOS" anywhere
-                            // gets the CteRecepcaoOS operation.
-                            if (xml.Contains("CTeOS")) //nao podemos tirar isso daqui, pois será chamado sempre em CTeRecepcao, mesmo se o caller for CTeRecepcaoOS
+                            // decides the operation name. A payload holding a CTeOS element gets
+                            // the CteRecepcaoOS operation.
+                            if (xml.Contains("<CTeOS")) //nao podemos tirar isso daqui, pois será chamado sempre em CTeRecepcao, mesmo se o caller for CTeRecepcaoOS
                                 return SoapMessage.SoapXmlMessageCTe(cUFNumber.ToString(), (int)_cFgServico.tpAmb, versaoServico, xml, "CteRecepcaoOS");
                             else
                                 return SoapMessage.SoapXmlMessageCTe(cUFNumber.ToString(), (int)_cFgServico.tpAmb, versaoServico, xml, "CteRecepcao");
@@ -247,8 +246,11 @@ namespace SEFAZ.Servicos.Sefaz
                 EnderecadorCTe.obterEnderecoWebService(_cFgServico.cUF, (byte)_cFgServico.tpAmb, _cFgServico.tpEmis);
                 var sefazRequest = new SefazWebRequest();
 
-                // nomeArquivo is still empty at this point, so the files are named only by their
-                // suffix and each OS submission overwrites the previous one.
+                // A CT-e OS is not sent in a batch, so its key (the infCte Id without "CTe") names
+                // the files.
+                var documentoOS = new XmlDocument();
+                documentoOS.LoadXml(xml);
+                nomeArquivo = ((XmlElement)documentoOS.GetElementsByTagName("infCte")[0]).GetAttribute("Id").Substring(3);
                 SalvarArquivoXml(nomeArquivo + "-env-lot.xml", xml);
                 // The request goes to the dedicated OS reception address, not endRecepcao, even
                 // though the envelope was built for CteRecepcao.

@@ -43,9 +43,8 @@ namespace SEFAZ.Servicos.Sefaz
 
             // An empty save directory falls back to the folder of the executing assembly. The name
             // is joined with a backslash, so the directory must not already end with one.
-            var sw = new StreamWriter((string.IsNullOrEmpty(_cFgServico.DiretorioSalvarXml) ? _path : _cFgServico.DiretorioSalvarXml) + "\\" + nomeArquivo);
-            sw.WriteLine(xmlString);
-            sw.Close();
+            using (var sw = new StreamWriter((string.IsNullOrEmpty(_cFgServico.DiretorioSalvarXml) ? _path : _cFgServico.DiretorioSalvarXml) + "\\" + nomeArquivo))
+                sw.WriteLine(xmlString);
         }
 
         /// <summary>

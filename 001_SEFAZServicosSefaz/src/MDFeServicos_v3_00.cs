@@ -43,11 +43,8 @@ namespace SEFAZ.Servicos.Sefaz
 				// The directory and file name are joined with a backslash, so the path is
 				// Windows-style. A blank save directory falls back to the folder of the running
 				// assembly.
-				StreamWriter streamWriter = new StreamWriter(((string.IsNullOrEmpty(this._cFgServico.DiretorioSalvarXml) ? this._path : this._cFgServico.DiretorioSalvarXml) + "\\") + nomeArquivo);
-				streamWriter.WriteLine(xmlString);
-				// Close is not in a finally block, so a failed write leaves the file handle open
-				// until it is collected.
-				streamWriter.Close();
+				using (StreamWriter streamWriter = new StreamWriter(((string.IsNullOrEmpty(this._cFgServico.DiretorioSalvarXml) ? this._path : this._cFgServico.DiretorioSalvarXml) + "\\") + nomeArquivo))
+					streamWriter.WriteLine(xmlString);
 			}
 		}
 

@@ -61,11 +61,10 @@ namespace SEFAZ.Servicos.Sefaz
             // The backslash separator is added here, so DiretorioSalvarXml is expected without a
             // trailing one. A StreamWriter opened on a path creates the file or replaces an
             // existing one.
-            var streamWriter = new StreamWriter(
-                (string.IsNullOrEmpty(_cFgServico.DiretorioSalvarXml) ? _path : _cFgServico.DiretorioSalvarXml) + @"\" + nomeArquivo);
-            // WriteLine leaves a line break after the XML.
-            streamWriter.WriteLine(xmlString);
-            streamWriter.Close();
+            using (var streamWriter = new StreamWriter(
+                (string.IsNullOrEmpty(_cFgServico.DiretorioSalvarXml) ? _path : _cFgServico.DiretorioSalvarXml) + @"\" + nomeArquivo))
+                // WriteLine leaves a line break after the XML.
+                streamWriter.WriteLine(xmlString);
         }
 
         /// <summary>

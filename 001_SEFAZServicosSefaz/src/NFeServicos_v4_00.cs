@@ -31,10 +31,9 @@ namespace SEFAZ.Servicos.Sefaz
         {
             if (!_cFgServico.SalvarXmlServicos) return;
 
-            var streamWriter = new StreamWriter(
-                (string.IsNullOrEmpty(_cFgServico.DiretorioSalvarXml) ? _path : _cFgServico.DiretorioSalvarXml) + @"\" + nomeArquivo);
-            streamWriter.WriteLine(xmlString);
-            streamWriter.Close();
+            using (var streamWriter = new StreamWriter(
+                (string.IsNullOrEmpty(_cFgServico.DiretorioSalvarXml) ? _path : _cFgServico.DiretorioSalvarXml) + @"\" + nomeArquivo))
+                streamWriter.WriteLine(xmlString);
         }
 
         /// <summary>

@@ -86,7 +86,7 @@ namespace SEFAZ.Servicos.Sefaz
                 request.Proxy.Credentials = CredentialCache.DefaultCredentials;
             }
 
-            ServicePointManager.SecurityProtocol =  SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
             string xmlStringMensagem = param;
             
