@@ -97,6 +97,28 @@ namespace Tests
         }
 
         [Fact]
+        public void Processar_E_Consultar_FalhaAoGravarNoERPChegaAoChamador()
+        {
+            var chave = NFe(25);
+            var protocolos = Path.Combine(_ambiente.PastaErp, "protocolos.json");
+            var copia = File.Exists(protocolos) ? File.ReadAllText(protocolos) : null;
+            File.Delete(protocolos);
+            // Uma pasta no lugar do arquivo: o ERP não consegue gravar o protocolo e responde com erro.
+            Directory.CreateDirectory(protocolos);
+            try
+            {
+                Assert.Contains("Falha na Atualiza", _ambiente.Get("Processar/25"));
+                Assert.Contains("Falha na Atualiza", _ambiente.Get("Consultar?id=25&chave=" + chave));
+            }
+            finally
+            {
+                Directory.Delete(protocolos);
+                if (copia != null)
+                    File.WriteAllText(protocolos, copia);
+            }
+        }
+
+        [Fact]
         public void Processar_NumeroInutilizado_LoteRejeitadoViraSituacao5()
         {
             var chave = NFe(13);

@@ -82,8 +82,9 @@ namespace Cert
 
                 URI = _configuracoes.URI;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                NotificacaoWindows("Agente", "Falha ao carregar a configuração: " + ex.Message, 5000);
             }
         }
 
@@ -99,7 +100,7 @@ namespace Cert
                     {
                         var Json = response.Content.ReadAsStringAsync().Result;
                         var xml = JsonConvert.DeserializeObject<XML[]>(Json);
-                        return xml.ToList()[0];
+                        return xml.FirstOrDefault();
                     }
                     else
                         return null;
@@ -119,7 +120,7 @@ namespace Cert
                     {
                         var Json = response.Content.ReadAsStringAsync().Result;
                         var xml = JsonConvert.DeserializeObject<XML[]>(Json);
-                        return xml.ToList()[0];
+                        return xml.FirstOrDefault();
                     }
                     else
                         return null;
@@ -139,7 +140,7 @@ namespace Cert
                     {
                         var Json = response.Content.ReadAsStringAsync().Result;
                         var xml = JsonConvert.DeserializeObject<XML[]>(Json);
-                        return xml.ToList()[0];
+                        return xml.FirstOrDefault();
                     }
                     else
                         return null;
@@ -159,7 +160,7 @@ namespace Cert
                     {
                         var Json = response.Content.ReadAsStringAsync().Result;
                         var xml = JsonConvert.DeserializeObject<XML[]>(Json);
-                        return xml.ToList()[0];
+                        return xml.FirstOrDefault();
                     }
                     else
                         return null;
@@ -178,7 +179,7 @@ namespace Cert
                     {
                         var Json = response.Content.ReadAsStringAsync().Result;
                         var xml = JsonConvert.DeserializeObject<XML[]>(Json);
-                        return xml.ToList()[0];
+                        return xml.FirstOrDefault();
                     }
                     else
                         return null;
@@ -198,7 +199,7 @@ namespace Cert
                     {
                         var Json = response.Content.ReadAsStringAsync().Result;
                         var xml = JsonConvert.DeserializeObject<XML[]>(Json);
-                        return xml.ToList()[0];
+                        return xml.FirstOrDefault();
                     }
                     else
                         return null;
@@ -218,7 +219,7 @@ namespace Cert
                     {
                         var Json = response.Content.ReadAsStringAsync().Result;
                         var xml = JsonConvert.DeserializeObject<XML[]>(Json);
-                        return xml.ToList()[0];
+                        return xml.FirstOrDefault();
                     }
                     else
                         return null;
@@ -238,7 +239,7 @@ namespace Cert
                     {
                         var Json = response.Content.ReadAsStringAsync().Result;
                         var xml = JsonConvert.DeserializeObject<XML[]>(Json);
-                        return xml.ToList()[0];
+                        return xml.FirstOrDefault();
                     }
                     else
                         return null;
@@ -258,7 +259,7 @@ namespace Cert
                     {
                         var Json = response.Content.ReadAsStringAsync().Result;
                         var xml = JsonConvert.DeserializeObject<MDe[]>(Json);
-                        return xml.ToList()[0];
+                        return xml.FirstOrDefault();
                     }
                     else
                         return null;
@@ -389,7 +390,12 @@ namespace Cert
             if (dados != null)
             {
                 var xml = GeraXMLEnvio(Int32.Parse(id));
-                if (dados.tipo_registro == 1) {
+                if (xml == null)
+                {
+                    ret.cStat = "999";
+                    ret.xMotivo = "FALHA AO TENTAR GERAR XML DO DOCUMENTO";
+                }
+                else if (dados.tipo_registro == 1) {
                     ret = BLL.SEFAZ.CTe.SefazCTe_v3_00.Consultar(chave, xml.xml);
                 }
                 else if (dados.tipo_registro == 2) {
@@ -547,12 +553,17 @@ namespace Cert
             var todos = GetDadosDFePeriodo(FiltroMDe.id, FiltroMDe.inicio, FiltroMDe.fim, FiltroMDe.filtro_situacao);
             if (todos != null)
             {
+                Retorno falha = null;
                 foreach (var dados in todos)
                 {
                     if ((int)dados.situacao_manifesto != FiltroMDe.operacao)
+                    {
                         ret = BLL.SEFAZ.NFe.SefazNFe_v4_00.DFeEvento(dados, dados.GetTpEvento((SituacaoManifestacao)FiltroMDe.operacao), DateTime.Now, "");
+                        if (!ret.Sucess) falha = ret;
+                    }
                 }
-                ret.Sucess = true;
+                // A document that failed is reported instead of the last result.
+                if (falha != null) ret = falha; else ret.Sucess = true;
             }
             else
             {
@@ -585,11 +596,14 @@ namespace Cert
             var todos = GetDadosDFePeriodo(FiltroMDe.id, FiltroMDe.inicio, FiltroMDe.fim, FiltroMDe.filtro_situacao);
             if (todos != null)
             {
+                Retorno falha = null;
                 foreach (var dados in todos)
                 {
                     ret = BLL.SEFAZ.NFe.SefazNFe_v4_00.DFeDownloadNF(dados);
+                    if (ret.cStat != "138") falha = ret;
                 }
-                ret.Sucess = true;
+                // A download that failed is reported instead of the last result.
+                if (falha != null) ret = falha; else ret.Sucess = true;
             }
             else
             {

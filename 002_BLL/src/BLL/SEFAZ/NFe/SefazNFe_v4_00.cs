@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Net.Http.Formatting;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
+using System.Text.RegularExpressions;
 using System.Xml;
 using Cert;
 using Cert.Model;
@@ -322,8 +323,11 @@ namespace BLL.SEFAZ.NFe
                         retorno.cStat = retornoProtNFe.infProt.cStat;
                         retorno.xMotivo = "Falha na Atualização dos dados SEFAZ Documento !";
                     }
-                    retorno.cStat = retornoProtNFe.infProt.cStat;
-                    retorno.xMotivo = retornoProtNFe.infProt.xMotivo;
+                    else
+                    {
+                        retorno.cStat = retornoProtNFe.infProt.cStat;
+                        retorno.xMotivo = retornoProtNFe.infProt.xMotivo;
+                    }
                 }
                 else
                 {
@@ -501,7 +505,7 @@ namespace BLL.SEFAZ.NFe
                         if (data != null) { documento.data_cancelamento = data; } else { documento.data_cancelamento = Convert.ToDateTime(documento.dh_reg_evento).ToString(); }
                         documento.xml = GeraProcEventoNFe_v4_00.GeraAqurivoProcEentoNFe(retorno);
 
-                        if (AtualizaDadosSEFAZCancelar(documento))
+                        if (!AtualizaDadosSEFAZCancelar(documento))
                         {
                             retornoConsulta.cStat = documento.c_stat;
                             retornoConsulta.xMotivo = "Falha na Atualização dos dados SEFAZ Documento !";
@@ -509,10 +513,13 @@ namespace BLL.SEFAZ.NFe
                     }
                 }
             }
-            // The status and reason of the query always end up in the result, replacing anything
+            // The status and reason of the query end up in the result unless a failed update was
             // set in the branches above.
-            retornoConsulta.cStat = retorno.cStat;
-            retornoConsulta.xMotivo = retorno.xMotivo;
+            if (retornoConsulta.cStat == null)
+            {
+                retornoConsulta.cStat = retorno.cStat;
+                retornoConsulta.xMotivo = retorno.xMotivo;
+            }
             return retornoConsulta;
         }
         private static Retorno CartaCorrecao(XML XML, int id, string xJust, string data)
@@ -572,13 +579,15 @@ namespace BLL.SEFAZ.NFe
                         xml.LoadXml(xmlProc);
                         xml.FirstChild.InnerXml = xmlenvio + XMLretEvento;
                         xmlAssinado = xml.OuterXml;
-                        xmlAssinado = xmlAssinado.Replace("<evento", "<evento xmlns=\"http://www.portalfiscal.inf.br/nfe\"");
+                        // The copied evento may already carry the namespace (added above), so it is
+                        // added only where missing, here and on retEvento below.
+                        xmlAssinado = Regex.Replace(xmlAssinado, "<evento(?! xmlns=)", "<evento xmlns=\"http://www.portalfiscal.inf.br/nfe\"");
                         // The reply is serialized under its type name TRetEvento, so the tag is
                         // renamed to retEvento before the namespace is added.
                         xmlAssinado = xmlAssinado.Replace("TRetEvento", "retEvento");
                         // This runs after the rename, so the namespace lands on the renamed tag as
                         // well.
-                        xmlAssinado = xmlAssinado.Replace("<retEvento", "<retEvento xmlns=\"http://www.portalfiscal.inf.br/nfe\"");
+                        xmlAssinado = Regex.Replace(xmlAssinado, "<retEvento(?! xmlns=)", "<retEvento xmlns=\"http://www.portalfiscal.inf.br/nfe\"");
 
                         cce.xml = xmlAssinado;
                         AtualizaDadosSEFAZCartaCorrecao(cce);
@@ -696,8 +705,8 @@ namespace BLL.SEFAZ.NFe
                     consultaDFe = nfeServicos.NFeDistribuicaoDFe(arquivoXml);
 
                     // The loop stops once the last NSU equals the maximum and nothing more was
-                    // returned.
-                    if (consultaDFe.ultNSU == consultaDFe.maxNSU && consultaDFe.cStat == "137")
+                    // returned, or when the service answers with any other status than 137 or 138.
+                    if ((consultaDFe.ultNSU == consultaDFe.maxNSU && consultaDFe.cStat == "137") || (consultaDFe.cStat != "137" && consultaDFe.cStat != "138"))
                     {
                         brk = true;
                     }
